@@ -1,0 +1,75 @@
+// Small working replacement for the Windows credential locker (Windows.Security.Credentials).
+// Every PasswordVault shares one list, kept in memory: it is gone when the process ends.
+using System;
+using System.Collections.Generic;
+
+namespace Windows.Security.Credentials
+{
+    public sealed class PasswordCredential
+    {
+        public string Resource { get; }
+        public string UserName { get; }
+        public string Password { get; }
+
+        public PasswordCredential(string resource, string userName, string password)
+        {
+            Resource = resource;
+            UserName = userName;
+            Password = password;
+        }
+    }
+
+    public sealed class PasswordVault
+    {
+        private static readonly List<PasswordCredential> Credentials = new List<PasswordCredential>();
+
+        public void Add(PasswordCredential credential)
+        {
+            if (string.IsNullOrEmpty(credential.Resource) || string.IsNullOrEmpty(credential.UserName) || string.IsNullOrEmpty(credential.Password))
+            {
+                throw new ArgumentException("The resource, user name and password must not be empty.");
+            }
+            Credentials.RemoveAll(c => c.Resource == credential.Resource && c.UserName == credential.UserName);
+            Credentials.Add(credential);
+        }
+
+        public PasswordCredential Retrieve(string resource, string userName)
+        {
+            return Credentials.Find(c => c.Resource == resource && c.UserName == userName)
+                ?? throw new KeyNotFoundException("The credential was not found.");
+        }
+
+        public IReadOnlyList<PasswordCredential> FindAllByResource(string resource)
+        {
+            return FindAll(c => c.Resource == resource);
+        }
+
+        public IReadOnlyList<PasswordCredential> FindAllByUserName(string userName)
+        {
+            return FindAll(c => c.UserName == userName);
+        }
+
+        public IReadOnlyList<PasswordCredential> RetrieveAll()
+        {
+            return Credentials.ToArray();
+        }
+
+        public void Remove(PasswordCredential credential)
+        {
+            if (Credentials.RemoveAll(c => c.Resource == credential.Resource && c.UserName == credential.UserName) == 0)
+            {
+                throw new KeyNotFoundException("The credential was not found.");
+            }
+        }
+
+        private static IReadOnlyList<PasswordCredential> FindAll(Predicate<PasswordCredential> match)
+        {
+            var found = Credentials.FindAll(match);
+            if (found.Count == 0)
+            {
+                throw new KeyNotFoundException("No credential was found.");
+            }
+            return found;
+        }
+    }
+}
