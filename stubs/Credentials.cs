@@ -29,13 +29,13 @@ namespace Windows.Security.Credentials
             {
                 throw new ArgumentException("The resource, user name and password must not be empty.");
             }
-            Credentials.RemoveAll(c => c.Resource == credential.Resource && c.UserName == credential.UserName);
+            Credentials.RemoveAll(Matching(credential.Resource, credential.UserName));
             Credentials.Add(credential);
         }
 
         public PasswordCredential Retrieve(string resource, string userName)
         {
-            return Credentials.Find(c => c.Resource == resource && c.UserName == userName)
+            return Credentials.Find(Matching(resource, userName))
                 ?? throw new KeyNotFoundException("The credential was not found.");
         }
 
@@ -56,10 +56,15 @@ namespace Windows.Security.Credentials
 
         public void Remove(PasswordCredential credential)
         {
-            if (Credentials.RemoveAll(c => c.Resource == credential.Resource && c.UserName == credential.UserName) == 0)
+            if (Credentials.RemoveAll(Matching(credential.Resource, credential.UserName)) == 0)
             {
                 throw new KeyNotFoundException("The credential was not found.");
             }
+        }
+
+        private static Predicate<PasswordCredential> Matching(string resource, string userName)
+        {
+            return c => c.Resource == resource && c.UserName == userName;
         }
 
         private static IReadOnlyList<PasswordCredential> FindAll(Predicate<PasswordCredential> match)
