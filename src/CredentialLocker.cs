@@ -58,6 +58,7 @@ namespace ZenleNex
             var credentials = new JsonArray();
 
             foreach(var passwordCredential in passwordCredentials) {
+                passwordCredential.RetrievePassword();
                 var credential = new JsonObject();
                 credential.Add("resource", JsonValue.CreateStringValue(passwordCredential.Resource));
                 credential.Add("username", JsonValue.CreateStringValue(passwordCredential.UserName));
@@ -96,6 +97,7 @@ namespace ZenleNex
             var credentials = new JsonArray();
 
             foreach(var passwordCredential in passwordCredentials) {
+                passwordCredential.RetrievePassword();
                 var credential = new JsonObject();
                 credential.Add("resource", JsonValue.CreateStringValue(passwordCredential.Resource));
                 credential.Add("username", JsonValue.CreateStringValue(passwordCredential.UserName));

@@ -1,5 +1,7 @@
 // Small working replacement for the Windows credential locker (Windows.Security.Credentials).
 // Every PasswordVault shares one list, kept in memory: it is gone when the process ends.
+// As in the locker, the finds and RetrieveAll give credentials without their passwords until
+// RetrievePassword is called; Retrieve gives the password.
 using System;
 using System.Collections.Generic;
 
@@ -9,13 +11,18 @@ namespace Windows.Security.Credentials
     {
         public string Resource { get; }
         public string UserName { get; }
-        public string Password { get; }
+        public string Password { get; private set; }
 
         public PasswordCredential(string resource, string userName, string password)
         {
             Resource = resource;
             UserName = userName;
             Password = password;
+        }
+
+        public void RetrievePassword()
+        {
+            Password = new PasswordVault().Retrieve(Resource, UserName).Password;
         }
     }
 
@@ -51,7 +58,7 @@ namespace Windows.Security.Credentials
 
         public IReadOnlyList<PasswordCredential> RetrieveAll()
         {
-            return Credentials.ToArray();
+            return Credentials.ConvertAll(WithoutPassword);
         }
 
         public void Remove(PasswordCredential credential)
@@ -74,7 +81,12 @@ namespace Windows.Security.Credentials
             {
                 throw new KeyNotFoundException("No credential was found.");
             }
-            return found;
+            return found.ConvertAll(WithoutPassword);
+        }
+
+        private static PasswordCredential WithoutPassword(PasswordCredential credential)
+        {
+            return new PasswordCredential(credential.Resource, credential.UserName, string.Empty);
         }
     }
 }
