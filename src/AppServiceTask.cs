@@ -48,43 +48,43 @@ namespace ZenleNex
                 // name. Neither gets any response.
                 switch (message as string)
                 {
-                    case "windows-hello-check-key":
+                    case WindowsHello.CheckKeyCommandName:
                         WindowsHello.CheckKeyCommandHandler(args);
                         break;
 
-                    case "windows-hello-get-key":
+                    case WindowsHello.GetKeyCommandName:
                         WindowsHello.GetKeyCommandHandler(args);
                         break;
 
-                    case "windows-hello-set-key":
+                    case WindowsHello.SetKeyCommandName:
                         WindowsHello.SetKeyCommandHandler(args);
                         break;
 
-                    case "windows-hello-delete-key":
+                    case WindowsHello.DeleteKeyCommandName:
                         WindowsHello.DeleteKeyCommandHandler(args);
                         break;
 
-                    case "credential-locker-add":
+                    case CredentialLocker.AddCommandName:
                         CredentialLocker.AddCommandHandler(args);
                         break;
 
-                    case "credential-locker-retrieve":
+                    case CredentialLocker.RetrieveCommandName:
                         CredentialLocker.RetrieveCommandHandler(args);
                         break;
 
-                    case "credential-locker-remove":
+                    case CredentialLocker.RemoveCommandName:
                         CredentialLocker.RemoveCommandHandler(args);
                         break;
 
-                    case "credential-locker-find-all-by-resource":
+                    case CredentialLocker.FindAllByResourceCommandName:
                         CredentialLocker.FindAllByResourceCommandHandler(args);
                         break;
 
-                    case "credential-locker-find-all-by-username":
+                    case CredentialLocker.FindAllByUsernameCommandName:
                         CredentialLocker.FindAllByUsernameCommandHandler(args);
                         break;
 
-                    case "credential-locker-retrieve-all":
+                    case CredentialLocker.RetrieveAllCommandName:
                         CredentialLocker.RetrieveAllCommandHandler(args);
                         break;
 
