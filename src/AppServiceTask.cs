@@ -41,12 +41,12 @@ namespace ZenleNex
         /// </summary>
         private async void OnRequestReceived(AppServiceConnection sender, AppServiceRequestReceivedEventArgs args)
         {
-            object message;
-            if(args.Request.Message.TryGetValue("command", out message))
+            object command;
+            if(args.Request.Message.TryGetValue("command", out command))
             {
                 // A non-string command becomes null here and falls to default, like an unknown
                 // name. Neither gets any response.
-                switch (message as string)
+                switch (command as string)
                 {
                     case WindowsHello.CheckKeyCommandName:
                         WindowsHello.CheckKeyCommandHandler(args);

@@ -55,8 +55,8 @@ namespace ZenleNex
                 var request = new WindowsHelloDeleteKeyRequest(message);
                 PasswordVault passwordVault = new PasswordVault();
                 const string resource = "KeeperWindowsHello";
-                var password = passwordVault.Retrieve(resource, request.UserName);
-                passwordVault.Remove(password);
+                var passwordCredential = passwordVault.Retrieve(resource, request.UserName);
+                passwordVault.Remove(passwordCredential);
 
             } catch {}
         }
